@@ -202,6 +202,8 @@ namespace TORBETOR.Logging
                 {
                     lock(createFileLock)
                     {
+                        // Another instance may have created the file since fi.Exists was cached.
+                        fi.Refresh();
                         if (!fi.Exists)
                         {
                             // The empty file lets fi.Length be read below without throwing.
@@ -242,7 +244,9 @@ namespace TORBETOR.Logging
                         }
                     }
                 }
-                // Append mode recreates the file after a rollover.
+                // Append mode recreates the file after a rollover; the shared lock keeps two
+                // instances from appending at the same offset.
+                lock (createFileLock)
                 using (TextWriter sw = new StreamWriter(path, true))
                 {
                     sw.WriteLine(_Log.TimeStamp.ToString("dd/MM/yyyy HH:mm:ss:ffff") + " - " + _Log.Msg);
