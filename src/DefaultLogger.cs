@@ -10,7 +10,7 @@ namespace TORBETOR.Logging
         
         private static string BASE_DIR = "c:/TorbetorLogs/TORBETOR.Controls.WPF/";
         private static long BASE_SIZE = 1024 * 1024 * 6L;
-        private static int WORKER_POOLINGTIME = 200;
+        private static int WORKER_POLLINGTIME = 200;
         private static LoggingLevel MIN_LOGGING_LEVEL = LoggingLevel.Info;
 
         private static object m_SyncRoot = new object();
@@ -159,7 +159,7 @@ namespace TORBETOR.Logging
             {
                 while (true)
                 {
-                    System.Threading.Thread.Sleep(WORKER_POOLINGTIME);
+                    System.Threading.Thread.Sleep(WORKER_POLLINGTIME);
                     // Count is read without the lock only as a cheap check; the drain below reruns
                     // it under the lock.
                     if (m_LogFifo.Count > 0)
