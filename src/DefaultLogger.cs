@@ -215,7 +215,7 @@ namespace TORBETOR.Logging
 
                 // Above MaxSize (6 MB by default: 1024 * 1024 * 6 = 6291456 bytes) the file is
                 // renamed to .old, replacing any earlier backup, so one backup per level is kept.
-                if (fi is FileInfo && fi.Length > MaxSize)
+                if (fi.Length > MaxSize)
                 {
                     string destpath = directory + _Log.Level.ToString() + ".old";
 
